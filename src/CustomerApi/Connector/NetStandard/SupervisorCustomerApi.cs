@@ -46,7 +46,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard
 						// now minus 300 seconds.
 						var assignments = (await Assignments?.GetAssignmentsAsync(new GetAssignmentsRequest
 						{
-							IsFentaniaDefined = new BoolPropertyFilter { Values = { new()
+							IsFentaniaDefined = new BoolPropertyFilter { Values = { new BoolPropertyValue()
 							{
 								Value = true
 							} } },
@@ -54,15 +54,15 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard
 							{
 								Values =
 								{
-									new()
+									new EnumPropertyValue()
 									{   Value = (int)ObjectStateProto.Completed },
-									new()
+									new EnumPropertyValue()
 									{   Value = (int)ObjectStateProto.Confirmed },
-									new()
+									new EnumPropertyValue()
 									{   Value = (int)ObjectStateProto.Failed },
-									new()
+									new EnumPropertyValue()
 									{   Value = (int)ObjectStateProto.Canceled },
-									new()
+									new EnumPropertyValue()
 									{   Value = (int)ObjectStateProto.Unknown }
 								},
 								Condition = ConditionOperator.Or

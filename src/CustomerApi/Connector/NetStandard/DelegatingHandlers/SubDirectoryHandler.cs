@@ -3,7 +3,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.DelegatingHandlers
+namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.DelegatingHandlers
 {
     /// <summary>
     /// A DelegatingHandler intercepting the calls and prepending the baseurl with a partial URL path.
@@ -31,7 +31,9 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.DelegatingHandle
 
             var uriBuilder = new UriBuilder();
             uriBuilder.Scheme = request.RequestUri.Scheme;
-            uriBuilder.Host = request.RequestUri.Host + _uri.PathAndQuery + request.RequestUri.AbsolutePath;
+            uriBuilder.Host = request.RequestUri.Host;
+            uriBuilder.Port = request.RequestUri.Port;
+            uriBuilder.Path = _uri.PathAndQuery + request.RequestUri.AbsolutePath;
 
             request.RequestUri = uriBuilder.Uri;
             return base.SendAsync(request, cancellationToken);
