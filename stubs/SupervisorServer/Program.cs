@@ -35,7 +35,16 @@ namespace SupervisorServer
 			var pathBase = settings["PathBase"];
 			app.UsePathBase(pathBase);
 			// A Supervisor under a sub-directory answers nothing outside it.
-			app.Use((context, next) => context.Request.PathBase == pathBase ? next(context) : Task.Run(() => context.Response.StatusCode = 404));
+			app.Use((context, next) =>
+			{
+				if (context.Request.PathBase == pathBase)
+				{
+					return next(context);
+				}
+
+				context.Response.StatusCode = 404;
+				return Task.CompletedTask;
+			});
 			app.UseRouting();
 
 			// Sign-in: the configured pair gets a fresh token as the reply's body.

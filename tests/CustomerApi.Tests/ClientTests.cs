@@ -1,4 +1,5 @@
 using Fentania.Shared.Protos.V1;
+using Fentania.Supervisor.CustomerApi.Connector.NetStandard.Interfaces;
 using Fentania.Supervisor.CustomerApi.Protos.V3;
 using Xunit;
 
@@ -97,7 +98,7 @@ namespace CustomerApi.Tests
 		public async Task The_world_stream_starts_with_the_current_world()
 		{
 			Task<WorldEvent> world = null;
-			await ConnectAsync((sender, _) => world = NextEvent(((Fentania.Supervisor.CustomerApi.Connector.NetStandard.Interfaces.ISupervisorCustomerApi)sender).Worlds.EventStream));
+			await ConnectAsync((sender, _) => world = NextEvent(((ISupervisorCustomerApi)sender).Worlds.EventStream));
 
 			Assert.Equal("warehouse", (await world).World.Id);
 		}
