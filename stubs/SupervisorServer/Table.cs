@@ -111,14 +111,7 @@ namespace SupervisorServer
 
 			foreach (var stream in streams)
 			{
-				try
-				{
-					await stream.SendEventAsync(_event(record.Clone(), state));
-				}
-				catch (NullReferenceException)
-				{
-					// The stream has stopped, as its client just left.
-				}
+				await stream.SendEventAsync(_event(record.Clone(), state));
 			}
 		}
 	}

@@ -63,5 +63,20 @@ namespace CustomerApi.Tests
 
 			Assert.Equal<IMessage>([new AssignmentEvent { Assignment = recent, State = ObjectStateProto.Active }, new PayloadEvent { Payload = payload, State = ObjectStateProto.Active }], replayed);
 		}
+
+		[Fact]
+		public async Task A_replay_that_fails_is_tried_again_until_the_payloads_are_replayed()
+		{
+			var setup = await ConnectAsync();
+			var payload = await setup.Payloads.CreatePayloadAsync(new CreatePayloadRequest { Name = "Pallet 1", PayloadTypeId = "pallet" });
+			await setup.DisconnectAsync();
+
+			var replayed = new TaskCompletionSource<PayloadEvent>();
+			var failures = 0;
+			await ConnectAsync((sender, _) => ((ISupervisorCustomerApi)sender).Payloads.EventStream.EventReceived += (_, e) =>
+				failures++ == 0 ? throw new InvalidOperationException("The subscriber fails once.") : Task.FromResult(replayed.TrySetResult(e)));
+
+			Assert.Equal(payload, (await replayed.Task.WaitAsync(TimeSpan.FromSeconds(10))).Payload);
+		}
 	}
 }

@@ -30,10 +30,10 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard
 			if(request.ActionType == CreateAssignmentActionTypeProto.UnknownActionType)
 			{
 				// Tags ids that start with "stor" and contain "_exc_", e.g. "stor_exc_4" becomes
-				// "stor_exc_4_r". This mutates the caller's request object, so sending it twice
-				// appends the suffix twice.
+				// "stor_exc_4_r", on a copy, so the caller's request can be sent again unchanged.
 				if(request.TargetEntityId.StartsWith("stor") && request.TargetEntityId.Contains("_exc_"))
 				{
+					request = request.Clone();
 					request.TargetEntityId += "_r";
 				}
 			}

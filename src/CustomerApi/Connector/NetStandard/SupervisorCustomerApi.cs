@@ -87,10 +87,6 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard
 							},
 						})).Assignments;
 
-						// Set before replay so an exception during replay re-enters the loop and
-						// can deliver the same events again.
-						success = true;
-
 						foreach(var assignment in assignments)
 						{
 							// Replayed events are marked Active whatever the assignment's real
@@ -105,10 +101,14 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard
 						{
 							Payloads?.EventStream.Invoke(new PayloadEvent { Payload = payload, State = ObjectStateProto.Active });
 						}
+
+						// Set after the payloads, so an exception during the replay or the payload
+						// fetch re-enters the loop, which can deliver the same events again.
+						success = true;
 					}
 					catch(Exception e)
 					{
-						Console.WriteLine("Error connecting");
+						logger?.LogError(e, "Replaying the current assignments and payloads failed; trying again in a second.");
 						await Task.Delay(1000);
 					}
 				}

@@ -128,7 +128,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Connectors
         private void HandleStreamConnectionLost(object sender)
         {
             // Only the first loss of a stream of the current connection counts; the streams that
-            // are stopped by it report their end as well.
+            // it stops are no longer among them.
             if (!StopStreams(sender))
             {
                 return;

@@ -34,6 +34,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.DelegatingHandle
             uriBuilder.Host = request.RequestUri.Host;
             uriBuilder.Port = request.RequestUri.Port;
             uriBuilder.Path = _uri.PathAndQuery + request.RequestUri.AbsolutePath;
+            uriBuilder.Query = request.RequestUri.Query.TrimStart('?');
 
             request.RequestUri = uriBuilder.Uri;
             return base.SendAsync(request, cancellationToken);

@@ -51,11 +51,12 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
                 _readingStreamStoppingToken.Token
             );
 
-            // Only faulted tasks reach the handler, so a normal end or a cancellation raises no
-            // ConnectionLost.
+            // Only faulted tasks reach the handler; the reading itself reports the end of the
+            // call.
             Task
                 .Factory
                 .StartNew(StartStreamReadingAsync, token, TaskCreationOptions.LongRunning, TaskScheduler.Default)
+                .Unwrap()
                 .ContinueWith(HandleStreamReadingException, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.Default);
         }
 
@@ -63,9 +64,9 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
         {
             _log?.LogInformation("Starting gRPC receiving stream for '{TEventMessage}'.", typeof(TEventMessage));
 
-            // The loop repeats after an RpcException, but it keeps reading the same call object
-            // and does not open a new one.
-            while (_readingStreamStoppingToken?.IsCancellationRequested == false)
+            // The call is read once: a call that the server ended or that failed cannot be read
+            // again.
+            if (_readingStreamStoppingToken?.IsCancellationRequested == false)
             {
                 try
                 {
@@ -73,20 +74,31 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
                 }
                 catch (RpcException rpcException)
                 {
-                    _log?.LogError(rpcException, "Reading the receive stream for event '{TEventMessage}' was not possible because of a connection issue.", typeof(TEventMessage));
+                    // Stop cancels the call, which is an ordinary end and no lost connection.
+                    if (_readingStreamStoppingToken?.IsCancellationRequested != false)
+                    {
+                        return;
+                    }
 
-                    ConnectionLost?.Invoke(this);
+                    _log?.LogError(rpcException, "Reading the receive stream for event '{TEventMessage}' was not possible because of a connection issue.", typeof(TEventMessage));
                 }
+
+                // Raised once, whether the server ended the call or it failed.
+                ConnectionLost?.Invoke(this);
             }
         }
 
         private async Task StreamReadingLoopAsync()
         {
-            // MoveNext returns false when the server closes the stream, which ends this pass and
-            // hands control back to the outer loop.
-            while (await _asyncServerStreamingCall.ResponseStream.MoveNext(_readingStreamStoppingToken.Token).ConfigureAwait(false))
+            // MoveNext returns false when the server closes the stream, which ends the reading.
+            // The call and token are taken once, so a Stop or a new Start meanwhile leaves this
+            // loop on its own call and ends it.
+            var call = _asyncServerStreamingCall;
+            var stoppingToken = _readingStreamStoppingToken.Token;
+
+            while (await call.ResponseStream.MoveNext(stoppingToken).ConfigureAwait(false))
             {
-                var response = _asyncServerStreamingCall.ResponseStream.Current;
+                var response = call.ResponseStream.Current;
 
                 // When no handlers are subscribed, messages are still read but dropped.
                 if (EventReceived != null && response != null)

@@ -53,6 +53,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
             // The read loop runs detached; only a fault reaches the continuation, which logs it
             // and raises ConnectionLost.
             Task.Factory.StartNew(StartStreamReadingAsync, token, TaskCreationOptions.LongRunning, TaskScheduler.Default)
+                .Unwrap()
                 .ContinueWith(HandleStreamReadingException, CancellationToken.None,
                     TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.Default);
 #pragma warning restore 4014
@@ -62,9 +63,9 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
         {
             _log?.LogInformation("Starting gRPC receiving stream for '{TEventMessage}'.", typeof(TEventMessage));
 
-            // Restarts the inner read after each connection error until Stop cancels the token or
-            // clears it to null; a server that keeps failing makes this loop retry with no delay.
-            while (_readingStreamStoppingToken?.IsCancellationRequested == false)
+            // The call is read once, unless Stop has already cancelled the token or cleared it to
+            // null: a call that the server ended or that failed cannot be read again.
+            if (_readingStreamStoppingToken?.IsCancellationRequested == false)
             {
                 try
                 {
@@ -72,11 +73,17 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
                 }
                 catch (RpcException e)
                 {
+                    // Stop cancels the call, which is an ordinary end and no lost connection.
+                    if (_readingStreamStoppingToken?.IsCancellationRequested != false)
+                    {
+                        return;
+                    }
+
                     _log?.LogError(e, "Reading the receive stream for event '{TEventMessage}' was not possible because of a connection issue.", typeof(TEventMessage));
-                    // Raised on each RpcException, so one outage can report ConnectionLost many
-                    // times while the outer loop keeps retrying.
-                    ConnectionLost?.Invoke(this);
                 }
+
+                // Raised once, whether the server ended the call or it failed.
+                ConnectionLost?.Invoke(this);
             }
         }
 
@@ -85,9 +92,14 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
             // Despite being cancellable because of the token passed into the MoveNext function. When this while loop is terminated whilst reading a message
             // There might still be a published message on the response streams queue to still be read. If that is the case and there is some caller that is
             // on the other side of the StartListeningTask method's while loop then it will receive a canceled message instead.
-            while (await _asyncServerStreamingCall.ResponseStream.MoveNext(_readingStreamStoppingToken.Token).ConfigureAwait(false))
+            // The call and token are taken once, so a Stop or a new Start during a subscriber's
+            // turn leaves this loop on its own call and ends it.
+            var call = _asyncServerStreamingCall;
+            var stoppingToken = _readingStreamStoppingToken.Token;
+
+            while (await call.ResponseStream.MoveNext(stoppingToken).ConfigureAwait(false))
             {
-                var @event = _asyncServerStreamingCall.ResponseStream.Current;
+                var @event = call.ResponseStream.Current;
 
                 // Messages that arrive with no subscriber are dropped, not buffered.
                 if (EventReceived == null || @event == null)

@@ -96,6 +96,7 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
                 .StartNew(WriteMessagesToStreamWriterLoopAsync,
                     token,
                     TaskCreationOptions.LongRunning, TaskScheduler.Default)
+                .Unwrap()
                 .ContinueWith(HandleStreamWriterLoopException,
                     CancellationToken.None,
                     TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.Default);
@@ -106,11 +107,15 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
         /// </summary>
         private async Task WriteMessagesToStreamWriterLoopAsync()
         {
-            while (!_streamWritingCancellationTokenSource.IsCancellationRequested)
+            // The token is taken once, so a Stop (which clears the source) ends this loop, and a
+            // later Start's source is left to its own loop.
+            var stoppingToken = _streamWritingCancellationTokenSource.Token;
+
+            while (!stoppingToken.IsCancellationRequested)
             {
                 // wait for a writer to be available.
                 var isStreamWriterAvailable = await _streamWriterComposite
-                    .WaitForStreamWriterAsync(_streamWritingCancellationTokenSource.Token)
+                    .WaitForStreamWriterAsync(stoppingToken)
                     .ConfigureAwait(false);
                 
                 // Cancellation of the wait, either by Stop or by the client's call ending, returns
@@ -123,7 +128,7 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
                 // A writer is now available. 
                 // Then wait for the next message from the gRPC channel.
                 var message = await _messageChannel.Reader
-                    .ReadAsync(_streamWritingCancellationTokenSource.Token)
+                    .ReadAsync(stoppingToken)
                     .ConfigureAwait(false);
 
                 // A message is taken from the queue before the write, so if the write throws, that
@@ -175,7 +180,7 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
 
             // This completes the task awaited in HandleClientEventStreamRequestAsync, which lets
             // the old gRPC request return and closes its stream.
-            _writerTaskCompletionSource.SetResult(true);
+            _writerTaskCompletionSource.TrySetResult(true);
 
             _log?.LogTrace("The stream has been closed.");
         }
@@ -200,9 +205,8 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
         {
             try
             {
-                // The source is null after Stop, so calling this after Stop throws
-                // NullReferenceException rather than returning.
-                if (_streamWritingCancellationTokenSource.IsCancellationRequested) return;
+                // The source is null after Stop, so the message is dropped after Stop as well.
+                if (_streamWritingCancellationTokenSource?.IsCancellationRequested != false) return;
 
                 // Simply queue the message into the bounded channel.
                 // When there are clients connected there will then be messages sent over the registered stream.

@@ -103,10 +103,11 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
                             typeof(TEventMessage));
                         throw;
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
-                        // Any other write error ends the loop quietly; the message that failed is
-                        // lost.
+                        // Any other write error is logged and ends the loop; the message that
+                        // failed is lost.
+                        _log?.LogError(e, "The write operation for event '{TEventMessage}' failed.", typeof(TEventMessage));
                         break;
                     }
 
@@ -164,7 +165,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
             _streamWriterComposite.ClearStreamWriter();
             // Completes the pending HandleClientEventStreamRequestAsync, which ends the server
             // call for that client.
-            _writerTaskCompletionSource.SetResult(true);
+            _writerTaskCompletionSource.TrySetResult(true);
             _log?.LogTrace("The stream has been closed.");
         }
 
@@ -191,9 +192,8 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
         {
             try
             {
-                // Throws NullReferenceException after Stop, because Stop sets this source to null;
-                // that exception is not caught here.
-                if (_streamWritingCancellationTokenSource.IsCancellationRequested)
+                // Stop sets this source to null, so the message is dropped after Stop as well.
+                if (_streamWritingCancellationTokenSource?.IsCancellationRequested != false)
                 {
                     return;
                 }

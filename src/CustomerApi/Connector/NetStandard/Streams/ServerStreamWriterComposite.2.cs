@@ -107,8 +107,10 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
                     return true;
                 }
             }
-            catch (OperationCanceledException)
+            catch (Exception e) when (e is OperationCanceledException || e is ObjectDisposedException)
             {
+                // A writer being cleared meanwhile disposes its token source, which ends the wait
+                // as a cancellation does.
                 return false;
             }
         }
