@@ -77,6 +77,11 @@ namespace CustomerApi.Tests
 
 			Assert.NotEqual(443, new Uri(Url).Port);
 			Assert.True((await stopped).Fentania.IsEmergencyStopped);
+
+			// The sub-directory may be given with a trailing slash as well.
+			await using var slashed = SupervisorCustomerApiFactory.Create();
+			slashed.Connect(Url + "/", Username, Password);
+			Assert.Equal(2, (await slashed.Lowpads.GetLowpadsAsync()).Lowpads.Count);
 		}
 	}
 }

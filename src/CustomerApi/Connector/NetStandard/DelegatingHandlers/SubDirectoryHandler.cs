@@ -33,7 +33,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.DelegatingHandle
             uriBuilder.Scheme = request.RequestUri.Scheme;
             uriBuilder.Host = request.RequestUri.Host;
             uriBuilder.Port = request.RequestUri.Port;
-            uriBuilder.Path = _uri.PathAndQuery + request.RequestUri.AbsolutePath;
+            uriBuilder.Path = _uri.PathAndQuery.TrimEnd('/') + request.RequestUri.AbsolutePath;
             uriBuilder.Query = request.RequestUri.Query.TrimStart('?');
 
             request.RequestUri = uriBuilder.Uri;
