@@ -71,12 +71,16 @@ namespace CustomerApi.Tests
 			var payload = await setup.Payloads.CreatePayloadAsync(new CreatePayloadRequest { Name = "Pallet 1", PayloadTypeId = "pallet" });
 			await setup.DisconnectAsync();
 
-			var replayed = new TaskCompletionSource<PayloadEvent>();
+			Task<PayloadEvent> replayed = null;
 			var failures = 0;
-			await ConnectAsync((sender, _) => ((ISupervisorCustomerApi)sender).Payloads.EventStream.EventReceived += (_, e) =>
-				failures++ == 0 ? throw new InvalidOperationException("The subscriber fails once.") : Task.FromResult(replayed.TrySetResult(e)));
+			await ConnectAsync((sender, _) =>
+			{
+				var stream = ((ISupervisorCustomerApi)sender).Payloads.EventStream;
+				stream.EventReceived += (_, _) => failures++ == 0 ? throw new InvalidOperationException("The subscriber fails once.") : Task.CompletedTask;
+				replayed = NextEvent(stream);
+			});
 
-			Assert.Equal(payload, (await replayed.Task.WaitAsync(TimeSpan.FromSeconds(10))).Payload);
+			Assert.Equal(payload, (await replayed).Payload);
 		}
 	}
 }
