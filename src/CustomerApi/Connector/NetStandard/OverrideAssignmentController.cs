@@ -28,7 +28,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard
 				OnAssignmentUpdate;
 		}
 
-		private Task OnAssignmentUpdate(object a, AssignmentEvent assignmentEvent)
+		private Task OnAssignmentUpdate(object sender, AssignmentEvent assignmentEvent)
 		{
 			// Any id ending in "_r" is trimmed, e.g. "stor_exc_4_r" becomes "stor_exc_4", even if
 			// the suffix was not added by this client. The event object is changed in place.

@@ -31,7 +31,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard
 		internal SupervisorCustomerApi(ILogger logger = null) : base(logger)
 		{
 			// Runs on every connection, after the clients have been created.
-			OnConnected += async (a, _) =>
+			OnConnected += async (sender, _) =>
 			{
 				var success = false;
 
