@@ -19,7 +19,7 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
         private readonly ILogger _log;
         private readonly GrpcEventStreamRequestAsync<TEventMessage> _grpcStreamRequest;
         private AsyncServerStreamingCall<TEventMessage> _asyncServerStreamingCall;
-        private CancellationTokenSource _readingStreamStoppingToken;
+        private CancellationTokenSource _readingStreamStoppingTokenSource;
 
         public event Func<object, TEventMessage, Task> EventReceived;
 
@@ -36,19 +36,19 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
 
             // A live token source means the stream is already running, so a second Start does
             // nothing instead of opening another call.
-            if (_readingStreamStoppingToken is { IsCancellationRequested: false })
+            if (_readingStreamStoppingTokenSource is { IsCancellationRequested: false })
             {
                 return;
             }
 
-            _readingStreamStoppingToken = new CancellationTokenSource();
+            _readingStreamStoppingTokenSource = new CancellationTokenSource();
             // DateTime.MaxValue as the deadline keeps the server stream open with no time limit;
             // only the token source ends it.
             _asyncServerStreamingCall = _grpcStreamRequest(
                 new Empty(), 
                 null,
                 DateTime.MaxValue,
-                _readingStreamStoppingToken.Token
+                _readingStreamStoppingTokenSource.Token
             );
 
             // Only faulted tasks reach the handler; the reading itself reports the end of the
@@ -66,7 +66,7 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
 
             // The call is read once: a call that the server ended or that failed cannot be read
             // again.
-            if (_readingStreamStoppingToken?.IsCancellationRequested == false)
+            if (_readingStreamStoppingTokenSource?.IsCancellationRequested == false)
             {
                 try
                 {
@@ -75,7 +75,7 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
                 catch (RpcException rpcException)
                 {
                     // Stop cancels the call, which is an ordinary end and no lost connection.
-                    if (_readingStreamStoppingToken?.IsCancellationRequested != false)
+                    if (_readingStreamStoppingTokenSource?.IsCancellationRequested != false)
                     {
                         return;
                     }
@@ -94,7 +94,7 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
             // The call and token are taken once, so a Stop or a new Start meanwhile leaves this
             // loop on its own call and ends it.
             var call = _asyncServerStreamingCall;
-            var stoppingToken = _readingStreamStoppingToken.Token;
+            var stoppingToken = _readingStreamStoppingTokenSource.Token;
 
             while (await call.ResponseStream.MoveNext(stoppingToken).ConfigureAwait(false))
             {
@@ -133,9 +133,9 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
 
             // Cancelling the token stops MoveNext and the outer loop. Setting the field to null
             // lets a later Start create a new call.
-            _readingStreamStoppingToken?.Cancel();
-            _readingStreamStoppingToken?.Dispose();
-            _readingStreamStoppingToken = null;
+            _readingStreamStoppingTokenSource?.Cancel();
+            _readingStreamStoppingTokenSource?.Dispose();
+            _readingStreamStoppingTokenSource = null;
         }
     }
 }

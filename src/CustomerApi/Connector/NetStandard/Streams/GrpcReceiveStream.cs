@@ -18,7 +18,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
         private readonly ILogger _log;
         public readonly GrpcEventStreamRequestAsync<TEventMessage> GrpcStreamRequest;
         private AsyncServerStreamingCall<TEventMessage> _asyncServerStreamingCall;
-        private CancellationTokenSource _readingStreamStoppingToken;
+        private CancellationTokenSource _readingStreamStoppingTokenSource;
 
         public event Func<object, TEventMessage, Task> EventReceived;
 
@@ -38,16 +38,16 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
         {
             token.ThrowIfCancellationRequested();
 
-            // This stream is already runnning
-            if (_readingStreamStoppingToken != null && !_readingStreamStoppingToken.IsCancellationRequested)
+            // This stream is already running
+            if (_readingStreamStoppingTokenSource != null && !_readingStreamStoppingTokenSource.IsCancellationRequested)
             {
                 return;
             }
 
-            _readingStreamStoppingToken = new CancellationTokenSource();
+            _readingStreamStoppingTokenSource = new CancellationTokenSource();
             // The call is given the stop token, so cancelling that token both ends reading and
             // cancels the server call; MaxValue as deadline means the call never times out.
-            _asyncServerStreamingCall = GrpcStreamRequest(new Empty(), null, DateTime.MaxValue, _readingStreamStoppingToken.Token);
+            _asyncServerStreamingCall = GrpcStreamRequest(new Empty(), null, DateTime.MaxValue, _readingStreamStoppingTokenSource.Token);
 
 #pragma warning disable 4014
             // The read loop runs detached; only a fault reaches the continuation, which logs it
@@ -65,7 +65,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
 
             // The call is read once, unless Stop has already cancelled the token or cleared it to
             // null: a call that the server ended or that failed cannot be read again.
-            if (_readingStreamStoppingToken?.IsCancellationRequested == false)
+            if (_readingStreamStoppingTokenSource?.IsCancellationRequested == false)
             {
                 try
                 {
@@ -74,7 +74,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
                 catch (RpcException e)
                 {
                     // Stop cancels the call, which is an ordinary end and no lost connection.
-                    if (_readingStreamStoppingToken?.IsCancellationRequested != false)
+                    if (_readingStreamStoppingTokenSource?.IsCancellationRequested != false)
                     {
                         return;
                     }
@@ -95,7 +95,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
             // The call and token are taken once, so a Stop or a new Start during a subscriber's
             // turn leaves this loop on its own call and ends it.
             var call = _asyncServerStreamingCall;
-            var stoppingToken = _readingStreamStoppingToken.Token;
+            var stoppingToken = _readingStreamStoppingTokenSource.Token;
 
             while (await call.ResponseStream.MoveNext(stoppingToken).ConfigureAwait(false))
             {
@@ -153,9 +153,9 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
 
             // Cancelling ends MoveNext and the server call; setting null lets a later Start open a
             // fresh call.
-            _readingStreamStoppingToken?.Cancel();
-            _readingStreamStoppingToken?.Dispose();
-            _readingStreamStoppingToken = null;
+            _readingStreamStoppingTokenSource?.Cancel();
+            _readingStreamStoppingTokenSource?.Dispose();
+            _readingStreamStoppingTokenSource = null;
         }
     }
 }

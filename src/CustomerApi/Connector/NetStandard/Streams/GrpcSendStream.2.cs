@@ -160,13 +160,13 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
             _streamWritingCancellationTokenSource.Dispose();
             _streamWritingCancellationTokenSource = null;
 
-            StopStreamsWriters();
+            StopStreamWriters();
         }
 
         /// <summary>
         /// Stops the gRPC streams and completes the stream writer methods.
         /// </summary>
-        private void StopStreamsWriters()
+        private void StopStreamWriters()
         {
             _log?.LogDebug("Stopping the stream and thereby ending the stream connection to the remote device.");
 
@@ -270,7 +270,7 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
                 _log?.LogDebug(
                     "There was still a stream running for this remote endpoint. Shutting down the old stream before starting a new one.");
 
-                StopStreamsWriters();
+                StopStreamWriters();
             }
 
             // The completion source is created before the writer is set, because setting the

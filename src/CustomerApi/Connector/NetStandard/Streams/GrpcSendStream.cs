@@ -118,9 +118,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
 
                     // Returns false only when the channel writer is completed, which ends the
                     // loop.
-                    var flag = await _messageChannel.Reader.WaitToReadAsync(linkedTokenSource.Token).ConfigureAwait(false);
-
-                    if (!flag)
+                    if (!await _messageChannel.Reader.WaitToReadAsync(linkedTokenSource.Token).ConfigureAwait(false))
                     {
                         break;
                     }
@@ -149,10 +147,10 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
             _streamWritingCancellationTokenSource.Dispose();
             _streamWritingCancellationTokenSource = null;
 
-            StopStreamsWriters();
+            StopStreamWriters();
         }
 
-        private void StopStreamsWriters()
+        private void StopStreamWriters()
         {
             _log?.LogDebug("Stopping the stream and thereby ending the stream connection to the remote device.");
 
@@ -249,7 +247,7 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Streams
             if (_streamWriterComposite.IsAvailable)
             {
                 _log?.LogDebug("There was still a stream running for this remote endpoint. Shutting down the old stream before starting a new one.");
-                StopStreamsWriters();
+                StopStreamWriters();
             }
 
             _writerTaskCompletionSource = new TaskCompletionSource<bool>();

@@ -98,12 +98,12 @@ namespace Fentania.Supervisor.Customerapi.Connector.NetStandard.Streams
             {
                 // merges both the stream writer availability as well as the token from the 
                 // requested method with the token given to the onConnect method.
-                using (var cancellationToken = CancellationTokenSource
+                using (var linkedTokenSource = CancellationTokenSource
                     .CreateLinkedTokenSource(token, CancellationToken))
                 {
                     // With no writer set, CancellationToken is None, so only the caller's token
                     // can end this wait.
-                    _streamWriterAvailableResetEvent.Wait(cancellationToken.Token);
+                    _streamWriterAvailableResetEvent.Wait(linkedTokenSource.Token);
                     return true;
                 }
             }
