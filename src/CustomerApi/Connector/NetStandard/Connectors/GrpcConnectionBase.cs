@@ -85,6 +85,8 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Connectors
                 _streams = streams;
             }
 
+            OnConnected?.Invoke(this, EventArgs.Empty);
+
             foreach (var stream in streams)
             {
                 stream.ConnectionLost = HandleStreamConnectionLost;
@@ -92,7 +94,6 @@ namespace Fentania.Supervisor.CustomerApi.Connector.NetStandard.Connectors
             }
 
             _log?.LogInformation("Connected to the Supervisor at {RemoteAddress}.", grpcConnectionOptions.RemoteAddress);
-            OnConnected?.Invoke(this, EventArgs.Empty);
         }
 
         private static async Task<string> SignInAsync(GrpcConnectionOptions grpcConnectionOptions, CancellationToken token)
